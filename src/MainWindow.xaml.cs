@@ -129,8 +129,10 @@ namespace CDAValidator
 
 		private void Stop1_Click(object sender, RoutedEventArgs e)
 		{
-			// This swaps in a new, idle watcher. The OnCreated handler is attached only in
-			// Start_Click, so the new watcher is not connected to it.
+			// The running watcher is disposed, so no further report is checked, and a new, idle
+			// watcher takes its place. The OnCreated handler is attached only in Start_Click, so
+			// the new watcher is not connected to it.
+			watcher.Dispose();
 			Initialize();
 			Start.IsEnabled = true;
 			Stop1.IsEnabled = false;

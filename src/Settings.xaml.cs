@@ -60,8 +60,9 @@ namespace CDAValidator
             
             CDAValidator.ConfigSettings.Default.FilePath = tbPath.Text;
             // Logging fixes its file path on first use, so a new log folder takes effect only
-            // after a restart.
+            // after a restart. Both folders are saved, so they hold after that restart.
             CDAValidator.ConfigSettings.Default.LogFilePath = tbLogPath.Text;
+            CDAValidator.ConfigSettings.Default.Save();
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
