@@ -15,9 +15,11 @@ namespace CDAValidator
 
         public static void eventLog(string message, EventLogEntryType type)
         {
-            EventLog tLog = new EventLog();
-            tLog.Source = src;
-            tLog.WriteEntry(message, type);
+            using (EventLog tLog = new EventLog())
+            {
+                tLog.Source = src;
+                tLog.WriteEntry(message, type);
+            }
         }
 
         public static void eventLog(Exception ex)

@@ -232,7 +232,6 @@ namespace CDAValidator
 					FontWeight = System.Windows.FontWeights.Bold,
 					Foreground = System.Windows.Media.Brushes.Red
 				}))));
-				Logging.eventLog(text, EventLogEntryType.Information);
 				logInformation(text);
 
 				foreach (var error in validator.SchemaErrors)
@@ -357,7 +356,6 @@ namespace CDAValidator
 					FontWeight = System.Windows.FontWeights.Bold,
 					Foreground = System.Windows.Media.Brushes.Red
 				}))));
-				Logging.eventLog(text, EventLogEntryType.Information);
 				logInformation(text);
 
 				foreach (XElement rule in rules)

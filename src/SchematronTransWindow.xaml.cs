@@ -70,16 +70,22 @@ namespace CDAValidator
 
                 logErrors(ex);
             }
+            finally
+            {
+                strPath.Dispose();
+            }
             #endregion
         }
 
         private void btnBrowseELGA_Click(object sender, RoutedEventArgs e)
         {
-            var dialog = new la.OpenFileDialog();
-            if (dialog.ShowDialog() == la.DialogResult.OK)
+            using (var dialog = new la.OpenFileDialog())
             {
-                var file = dialog.FileName;
-                tbPathELGA.Text = file;
+                if (dialog.ShowDialog() == la.DialogResult.OK)
+                {
+                    var file = dialog.FileName;
+                    tbPathELGA.Text = file;
+                }
             }
         }
 

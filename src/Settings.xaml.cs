@@ -126,6 +126,10 @@ namespace CDAValidator
                 //den Pfad zu lesen oder zu schreiben
                 logError(ex);
             }
+            finally
+            {
+                strPath.Dispose();
+            }
             #endregion
         }
 

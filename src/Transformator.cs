@@ -60,8 +60,8 @@ namespace CDAValidator
             SaxonProcessor proc = null;
             SaxonXdmNode inputNode;
 
-            // Each block logs its exceptions and does not rethrow them, so failures appear only in
-            // the logs.
+            // Each block logs its exceptions and rethrows them, so a failed stage stops the compile
+            // and its caller learns of it.
             try
             {
                 proc = new SaxonProcessor();
@@ -72,7 +72,7 @@ namespace CDAValidator
             catch (Exception ex)
             {
                 logError(ex);
-                inputNode = null;
+                throw;
             }
 
             SaxonXsltTransformer trans = null;
@@ -87,13 +87,14 @@ namespace CDAValidator
             catch (Exception ex)
             {
                 logError(ex);
+                throw;
             }
 
             try
             {
                 SaxonSerializer serializer = new SaxonSerializer();
-                // The result file is created or truncated before Run, so a failed run still leaves
-                // it empty or partly written.
+                // The result file is created or truncated before Run, so a failed run deletes it
+                // rather than leave it empty or partly written.
                 using (StreamWriter sw = new StreamWriter(resultFileName))
                 {
                     serializer.SetOutputWriter(sw);
@@ -104,6 +105,8 @@ namespace CDAValidator
             catch (Exception ex)
             {
                 logError(ex);
+                File.Delete(resultFileName);
+                throw;
             }
             #endregion
         }

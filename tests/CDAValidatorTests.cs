@@ -23,6 +23,9 @@ namespace CDAValidator.Tests
 
         static CDAValidatorTests()
         {
+            // The runner starts a timer while Mono shuts down, which can abort the runtime after
+            // the tests have passed; a timer started here first keeps that from happening.
+            System.Threading.Tasks.Task.Delay(1).Wait();
             // Logging reads the folder once, on first use.
             ConfigSettings.Default.LogFilePath = work;
             Directory.CreateDirectory(Path.Combine(work, "ELGASCHEMA"));
@@ -125,15 +128,23 @@ namespace CDAValidator.Tests
         }
 
         [Fact]
-        public void FailedTransformIsLoggedAndLeavesAnEmptyResult()
+        public void FailedTransformIsLoggedAndReachesTheCaller()
         {
-            string result = Path.Combine(work, "empty-result.xml");
+            string result = Path.Combine(work, "failed-result.xml");
+            string report = Path.Combine(work, "report.xml");
             ValidatorIn(work, ValidReport);
 
-            Transformator.TransformXmlDocument(Path.Combine(work, "report.xml"), Path.Combine(work, "missing.xsl"), result);
-
-            Assert.Equal(0, new FileInfo(result).Length);
+            // A missing ELGA file stops the compile at the first stage.
+            Assert.ThrowsAny<Exception>(() => new Transformator(work + "\\", Path.Combine(work, "missing.sch")));
+            Assert.ThrowsAny<Exception>(() => Transformator.TransformXmlDocument(report, Path.Combine(work, "missing.xsl"), result));
             Assert.Contains("missing.xsl", File.ReadAllText(logFile));
+
+            // A run that fails leaves no empty or partial result behind.
+            string stopping = Path.Combine(work, "stopping.xsl");
+            File.WriteAllText(stopping, "<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'>" +
+                "<xsl:template match='/'><xsl:message terminate='yes'>Abbruch</xsl:message></xsl:template></xsl:stylesheet>");
+            Assert.ThrowsAny<Exception>(() => Transformator.TransformXmlDocument(report, stopping, result));
+            Assert.False(File.Exists(result));
         }
     }
 }
