@@ -107,11 +107,11 @@ namespace CDAValidator
         private static XDocument ValidateXmlFile(string xmlFileName, string schematronSchemaFileName)
         {
             // Result.xml receives the Schematron report and is overwritten on every call.
-            string tmpFilePath1 = System.IO.Path.Combine(FilePath, "Test-Transformed-Stage3.xsd");
-            string xslFilePath = System.IO.Path.Combine(FilePath, "Result.xml");
+            string xslFilePath = System.IO.Path.Combine(FilePath, "Test-Transformed-Stage3.xsd");
+            string resultFilePath = System.IO.Path.Combine(FilePath, "Result.xml");
             // Apply schematron schema
-            Transformator.TransformXmlDocument(xmlFileName, tmpFilePath1, xslFilePath);
-            XDocument xmlResultDoc = XDocument.Load(xslFilePath);
+            Transformator.TransformXmlDocument(xmlFileName, xslFilePath, resultFilePath);
+            XDocument xmlResultDoc = XDocument.Load(resultFilePath);
             return xmlResultDoc;
         }
         #endregion

@@ -27,16 +27,16 @@ namespace CDAValidator
         {
             // The stage files go next to the executable, not into the working directory.
             string execPath = System.IO.Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
-            string tmpFilePath = System.IO.Path.Combine(execPath, "Test-Transformed-Stage1.xsd");
-            string tmpFilePath1 = System.IO.Path.Combine(execPath, "Test-Transformed-Stage2.xsd");
-            string tmpFilePath2 = System.IO.Path.Combine(execPath, "Test-Transformed-Stage3.xsd");
+            string stage1FilePath = System.IO.Path.Combine(execPath, "Test-Transformed-Stage1.xsd");
+            string stage2FilePath = System.IO.Path.Combine(execPath, "Test-Transformed-Stage2.xsd");
+            string stage3FilePath = System.IO.Path.Combine(execPath, "Test-Transformed-Stage3.xsd");
             
             //Includes der ELGA Schematron Datei auflösen
-            TransformXmlDocument(Elga, System.IO.Path.Combine(Iso, @"Schematron\iso_dsdl_include.xsl"), tmpFilePath);
+            TransformXmlDocument(Elga, System.IO.Path.Combine(Iso, @"Schematron\iso_dsdl_include.xsl"), stage1FilePath);
             //Erstellen der Abstrakten Regeln
-            TransformXmlDocument(tmpFilePath, System.IO.Path.Combine(Iso, @"Schematron\iso_abstract_expand.xsl"), tmpFilePath1);
+            TransformXmlDocument(stage1FilePath, System.IO.Path.Combine(Iso, @"Schematron\iso_abstract_expand.xsl"), stage2FilePath);
             //Erzeugen des XSLT Stylesheets
-            TransformXmlDocument(tmpFilePath1, System.IO.Path.Combine(Iso, @"Schematron\iso_svrl_for_xslt2.xsl"), tmpFilePath2);
+            TransformXmlDocument(stage2FilePath, System.IO.Path.Combine(Iso, @"Schematron\iso_svrl_for_xslt2.xsl"), stage3FilePath);
         }
 
         private static void logError(Exception ex)
@@ -66,8 +66,7 @@ namespace CDAValidator
             {
                 proc = new SaxonProcessor();
                 // new Uri needs an absolute path. A relative file name throws here.
-                SaxonXdmNode input = proc.NewDocumentBuilder().Build(new Uri(sourceFileName));
-                inputNode = input;
+                inputNode = proc.NewDocumentBuilder().Build(new Uri(sourceFileName));
             }
             catch (Exception ex)
             {
