@@ -94,7 +94,7 @@ namespace CDAValidator
             using (XmlReader reader = XmlReader.Create(pathToFile, schemaValidationSetting))
             {
                 // Load document
-                XElement result = XElement.Load(reader);
+                XElement.Load(reader);
             }
         }
 
@@ -119,7 +119,7 @@ namespace CDAValidator
         void logError(string error)
         {
             Logging.eventLog(error, EventLogEntryType.Error);
-            Logging.writeLog(error.ToString());
+            Logging.writeLog(error);
         }
 
         internal bool isWellFormed()
@@ -151,7 +151,7 @@ namespace CDAValidator
         void logInformation(string p)
         {
             Logging.eventLog(p, EventLogEntryType.Information);
-            Logging.writeLog(p.ToString());
+            Logging.writeLog(p);
         }
     }
 }

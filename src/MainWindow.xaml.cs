@@ -312,7 +312,7 @@ namespace CDAValidator
 					}
 					// Each failed-assert must have a text child, otherwise Element returns null
 					// and Value throws.
-					string t = rule.Element(ns + "text").Value.Trim(); ;
+					string t = rule.Element(ns + "text").Value.Trim();
 					rdbTextBox.Document.Blocks.Add(new Paragraph(new Run(t)));
 					logInformation(t);
 				}

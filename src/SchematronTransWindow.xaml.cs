@@ -83,8 +83,7 @@ namespace CDAValidator
             {
                 if (dialog.ShowDialog() == la.DialogResult.OK)
                 {
-                    var file = dialog.FileName;
-                    tbPathELGA.Text = file;
+                    tbPathELGA.Text = dialog.FileName;
                 }
             }
         }
@@ -96,7 +95,7 @@ namespace CDAValidator
                 la.MessageBoxEx.Show("Transformation gestartet - Bitte warten...", "Info", 2000);
                 // The constructor runs the whole three-stage compile. The instance is not needed
                 // afterwards.
-                Transformator myTransf = new Transformator(tbPathISO.Text, tbPathELGA.Text);
+                new Transformator(tbPathISO.Text, tbPathELGA.Text);
                 // Test-Transformed-Stage3.xsd is the stage-three output of Transformator, and
                 // CDALetterValidator reads it as the stylesheet.
                 MessageBox.Show("Transformation war erfolgreich. Die Datei Test-Transformed-Stage3.xsd wird zur Validation verwendet", "Transformation erfolgreich", MessageBoxButton.OK);     
