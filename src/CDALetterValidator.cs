@@ -69,22 +69,22 @@ namespace CDAValidator
             // error and warning.
             schemaValidationSetting.ValidationEventHandler += new ValidationEventHandler((sender, e) =>
             {
-                string errmes = null;
+                string position = null;
                 // Some events carry no exception. Their messages then have no line and position
                 // prefix.
                 if (e.Exception != null)
                 {
-                    errmes = "Zeile " + e.Exception.LineNumber
+                    position = "Zeile " + e.Exception.LineNumber
                             + ", Zeichen " + e.Exception.LinePosition
                             + ": ";
                 }
                 if (e.Severity == XmlSeverityType.Error)
                 {
-                    SchemaErrors.Add(errmes + e.Message);
+                    SchemaErrors.Add(position + e.Message);
                 }
                 else
                 {
-                    SchemaWarnings.Add(errmes + e.Message);
+                    SchemaWarnings.Add(position + e.Message);
                 }
             });
 
@@ -148,10 +148,10 @@ namespace CDAValidator
 
         }
 
-        void logInformation(string p)
+        void logInformation(string message)
         {
-            Logging.eventLog(p, EventLogEntryType.Information);
-            Logging.writeLog(p);
+            Logging.eventLog(message, EventLogEntryType.Information);
+            Logging.writeLog(message);
         }
     }
 }

@@ -312,9 +312,9 @@ namespace CDAValidator
 					}
 					// Each failed-assert must have a text child, otherwise Element returns null
 					// and Value throws.
-					string t = rule.Element(ns + "text").Value.Trim();
-					rdbTextBox.Document.Blocks.Add(new Paragraph(new Run(t)));
-					logInformation(t);
+					string ruleText = rule.Element(ns + "text").Value.Trim();
+					rdbTextBox.Document.Blocks.Add(new Paragraph(new Run(ruleText)));
+					logInformation(ruleText);
 				}
 				rdbTextBox.Document.Blocks.Add(new Paragraph(new Run("\n")));
 				i = 0;

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using la = System.Windows.Forms;
+using WinForms = System.Windows.Forms;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Shapes;
@@ -28,8 +28,8 @@ namespace CDAValidator
             path = path.Replace('/', '\\');
 
             //ungültige Pfadzeichen entfernen
-            String tinvalidPathChars = new string(System.IO.Path.GetInvalidPathChars());
-            foreach (char c in tinvalidPathChars)
+            String invalidPathChars = new string(System.IO.Path.GetInvalidPathChars());
+            foreach (char c in invalidPathChars)
                 path = path.Replace(c.ToString(), "");
 
             //falls Ordner nicht existiert erstellen
@@ -42,14 +42,14 @@ namespace CDAValidator
         private void btnBrowseISO_Click(object sender, RoutedEventArgs e)
         {
             #region Ordner im Explorer öffnen
-            la.FolderBrowserDialog strPath = new la.FolderBrowserDialog();
+            WinForms.FolderBrowserDialog dialog = new WinForms.FolderBrowserDialog();
             try
             {
-                if (strPath.ShowDialog() == la.DialogResult.OK)
+                if (dialog.ShowDialog() == WinForms.DialogResult.OK)
                 {
                     // The trailing backslash keeps the text a folder path before correctPath
                     // cleans it.
-                    tbPathISO.Text = strPath.SelectedPath + "\\";
+                    tbPathISO.Text = dialog.SelectedPath + "\\";
 
                     string tmpPath = tbPathISO.Text;
                     correctPath(ref tmpPath);
@@ -72,16 +72,16 @@ namespace CDAValidator
             }
             finally
             {
-                strPath.Dispose();
+                dialog.Dispose();
             }
             #endregion
         }
 
         private void btnBrowseELGA_Click(object sender, RoutedEventArgs e)
         {
-            using (var dialog = new la.OpenFileDialog())
+            using (var dialog = new WinForms.OpenFileDialog())
             {
-                if (dialog.ShowDialog() == la.DialogResult.OK)
+                if (dialog.ShowDialog() == WinForms.DialogResult.OK)
                 {
                     tbPathELGA.Text = dialog.FileName;
                 }
@@ -92,7 +92,7 @@ namespace CDAValidator
         {
             try
             {
-                la.MessageBoxEx.Show("Transformation gestartet - Bitte warten...", "Info", 2000);
+                WinForms.MessageBoxEx.Show("Transformation gestartet - Bitte warten...", "Info", 2000);
                 // The constructor runs the whole three-stage compile. The instance is not needed
                 // afterwards.
                 new Transformator(tbPathISO.Text, tbPathELGA.Text);
@@ -123,7 +123,7 @@ namespace CDAValidator
             this.Close();
         }
 
-        private void btninfo1_Click(object sender, RoutedEventArgs e)
+        private void btnInfoELGA_Click(object sender, RoutedEventArgs e)
         {
             // The ELGA file's folder must contain an 'include' folder, because the first
             // transformation step resolves includes relative to it.
@@ -134,7 +134,7 @@ namespace CDAValidator
                 System.Diagnostics.Process.Start("http://www.elga.gv.at/index.php?id=implementierungsleitfaden");
         }
 
-        private void btnInfo2_Click(object sender, RoutedEventArgs e)
+        private void btnInfoISO_Click(object sender, RoutedEventArgs e)
         {
             // The ISO path must be the parent of 'Schematron', because Transformator appends
             // "Schematron\" to it.

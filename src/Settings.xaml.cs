@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using la = System.Windows.Forms;
+using WinForms = System.Windows.Forms;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Shapes;
@@ -31,8 +31,8 @@ namespace CDAValidator
             path = path.Replace('/', '\\');
 
             //ungültige Pfadzeichen entfernen
-            String tinvalidPathChars = new string(System.IO.Path.GetInvalidPathChars());
-            foreach (char c in tinvalidPathChars)
+            String invalidPathChars = new string(System.IO.Path.GetInvalidPathChars());
+            foreach (char c in invalidPathChars)
                 path = path.Replace(c.ToString(), "");
 
             //falls Ordner nicht existiert erstellen
@@ -83,14 +83,14 @@ namespace CDAValidator
         private void doBrowsing(int mode)
         {
             #region Ordner im Explorer öffnen
-            la.FolderBrowserDialog strPath = new la.FolderBrowserDialog();
+            WinForms.FolderBrowserDialog dialog = new WinForms.FolderBrowserDialog();
             try
             {
-                if (strPath.ShowDialog() == la.DialogResult.OK)
+                if (dialog.ShowDialog() == WinForms.DialogResult.OK)
                 {
                     if (mode == 0)
                     {
-                        tbPath.Text = strPath.SelectedPath + "\\";
+                        tbPath.Text = dialog.SelectedPath + "\\";
 
                         //Pfad korrigieren
                         string tmpPath = tbPath.Text;
@@ -104,7 +104,7 @@ namespace CDAValidator
                     }
                     else if (mode == 1)
                     {
-                        tbLogPath.Text = strPath.SelectedPath + "\\";
+                        tbLogPath.Text = dialog.SelectedPath + "\\";
 
                         //Pfad korrigieren
                         string tmpPath = tbLogPath.Text;
@@ -128,7 +128,7 @@ namespace CDAValidator
             }
             finally
             {
-                strPath.Dispose();
+                dialog.Dispose();
             }
             #endregion
         }
