@@ -111,8 +111,7 @@ namespace CDAValidator
             string resultFilePath = System.IO.Path.Combine(FilePath, "Result.xml");
             // Apply schematron schema
             Transformator.TransformXmlDocument(xmlFileName, xslFilePath, resultFilePath);
-            XDocument xmlResultDoc = XDocument.Load(resultFilePath);
-            return xmlResultDoc;
+            return XDocument.Load(resultFilePath);
         }
         #endregion
 
