@@ -57,7 +57,7 @@ namespace CDAValidator
             //Saxon HE verwenden 
             //    Quelle: http://www.saxonica.com/html/documentation/using-xsl/embedding/dotnet-embedding.html
 
-            SaxonProcessor proc = null;
+            SaxonProcessor proc;
             SaxonXdmNode inputNode;
 
             // Each block logs its exceptions and rethrows them, so a failed stage stops the compile
@@ -74,7 +74,7 @@ namespace CDAValidator
                 throw;
             }
 
-            SaxonXsltTransformer trans = null;
+            SaxonXsltTransformer trans;
             try
             {
                 SaxonXsltCompiler comp = proc.NewXsltCompiler();
